@@ -152,6 +152,31 @@
 			}
 		}
     
+		// Looks up the scene objects that the rest of the script uses, then hides what it shows later.
+		public virtual void init () {
+			thisTrs = transform;
+			character = GetComponent<CharacterController>();
+			cameraTrs = GameObject.Find("Main Camera").transform;
+			GUIcamera = GameObject.Find("GUICamera").GetComponent<Camera>();
+			tmLength = GameObject.Find("LengthText").GetComponent<TextMesh>();
+			goalTrs = GameObject.FindWithTag("goal").transform;
+			goal = GameObject.Find("GoalText");
+			particlesTrs = GameObject.Find("Particle_goal").transform;
+			mant = GameObject.Find("Mant");
+			seaTrs = GameObject.Find("Sea").transform;
+			bgLongTrs = GameObject.Find("Bg_long").transform;
+			bg_nearM = GameObject.Find("Bg_near").GetComponent<Renderer>().material;
+			bg_longM = GameObject.Find("Bg_long").GetComponent<Renderer>().material;
+			bg_cloudM = GameObject.Find("Bg_cloud").GetComponent<Renderer>().material;
+			bt_other = GameObject.Find("Bt_other");
+			bt_next = GameObject.Find("Bt_next");
+			bt_retry = GameObject.Find("Bt_retry");
+			bt_return = GameObject.Find("Bt_return");
+			btVisible(false,false,false,false);
+			goal.SetActive(false);
+			particlesTrs.gameObject.SetActive(false);
+		}
+    
     	public virtual void FixedUpdate () {
 			if(Application.platform == RuntimePlatform.Android && Input.GetKey(KeyCode.Escape))Application.LoadLevel("select");
 			if(hukkiTime>0)hukkiTime-=Time.deltaTime;
