@@ -66,15 +66,14 @@ namespace UnityEngine {
 	public class MonoBehaviour : Behaviour {
 		// Running coroutines with the time each resumes at; the host drops them on a level load.
 		public static List<(IEnumerator routine, float due)> routines = new List<(IEnumerator, float)>();
-		public void StartCoroutine (IEnumerator routine) {
+		public void StartCoroutine (IEnumerator routine) { Resume(routine); }
+		static void Resume (IEnumerator routine) {
 			if (routine.MoveNext()) routines.Add((routine, Time.time + ((WaitForSeconds)routine.Current).seconds));
 		}
 		// Called by the host each frame: resumes every coroutine that is due.
 		public static void RunDue () {
-			foreach (var entry in routines.ToArray()) {
-				if (Time.time < entry.due || !routines.Remove(entry)) continue;
-				new MonoBehaviour().StartCoroutine(entry.routine);
-			}
+			foreach (var entry in routines.ToArray())
+				if (Time.time >= entry.due && routines.Remove(entry)) Resume(entry.routine);
 		}
 	}
 
