@@ -166,7 +166,7 @@
 			seaTrs = GameObject.Find("Sea").transform;
 			bgLongTrs = GameObject.Find("Bg_long").transform;
 			bg_nearM = GameObject.Find("Bg_near").GetComponent<Renderer>().material;
-			bg_longM = GameObject.Find("Bg_long").GetComponent<Renderer>().material;
+			bg_longM = bgLongTrs.GetComponent<Renderer>().material;
 			bg_cloudM = GameObject.Find("Bg_cloud").GetComponent<Renderer>().material;
 			bt_other = GameObject.Find("Bt_other");
 			bt_next = GameObject.Find("Bt_next");

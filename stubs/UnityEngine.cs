@@ -157,8 +157,9 @@ namespace UnityEngine {
 		public Vector3 velocity;
 		public void Move (Vector3 motion) {
 			Vector3 from = transform.position, to = from + motion;
+			var boxes = active;
 			isGrounded = false;
-			foreach (var box in active) {
+			foreach (var box in boxes) {
 				Vector3 centre = box.transform.position, half = box.transform.localScale / 2;
 				float top = centre.y + half.y;
 				if (box == this || box.isTrigger || from.y < top || to.y > top) continue;
@@ -168,7 +169,7 @@ namespace UnityEngine {
 			}
 			transform.position = to;
 			velocity = (to - from) / Time.deltaTime;
-			foreach (var box in active) {
+			foreach (var box in boxes) {
 				if (!box.isTrigger || !box.Meets(from, to - from, 1) || box.Meets(from, Vector3.zero, 0)) continue;
 				foreach (var behaviour in gameObject.components.OfType<MonoBehaviour>())
 					behaviour.GetType().GetMethod("OnTriggerEnter")?.Invoke(behaviour, new object[] { box });
