@@ -210,10 +210,7 @@
 				}
 				
 				Vector3 moveDirection = new Vector3(-1,0,0);
-				moveDirection.y = 0;
-				moveDirection.Normalize();
-				Vector2 tempAbsVector = new Vector2(Mathf.Abs(1), Mathf.Abs(0));
-				moveDirection *= speed * (tempAbsVector.x > tempAbsVector.y ? tempAbsVector.x : tempAbsVector.y);
+				moveDirection *= speed;
 				
 				
 				if(character.isGrounded){
@@ -349,8 +346,8 @@
     		loopFlg=true;
 			yield return new WaitForSeconds(1.5f);
 			GameObject[] ready = GameObject.FindGameObjectsWithTag("ready");
-			foreach(GameObject drd in ready){
-				drd.SetActive(false);
+			foreach(GameObject obj in ready){
+				obj.SetActive(false);
 			}
 		}
 		
@@ -439,8 +436,8 @@
 			yield return new WaitForSeconds(0.7f);
 			// Random.Range with ints excludes the upper bound: 1 to 3 gives a one-in-three chance
 			// of the dialog, and past stage 15 1 to 2 gives one in two.
-			byte aidRnd = (byte)UnityEngine.Random.Range(1,4);
-			if(m_stg>15) aidRnd = (byte)UnityEngine.Random.Range(1,3);
+			int aidRnd = UnityEngine.Random.Range(1,4);
+			if(m_stg>15) aidRnd = UnityEngine.Random.Range(1,3);
 			if(aidRnd==1) Aid.showDialog();
 		}
 		

@@ -115,16 +115,11 @@ namespace UnityEngine {
 		public float this[int i] => i == 0 ? x : i == 1 ? y : z;
 		public float magnitude => (float)Math.Sqrt(x * x + y * y + z * z);
 		public Vector3 normalized => this / magnitude;
-		public void Normalize () { this = normalized; }
 		public static Vector3 operator + (Vector3 a, Vector3 b) => new Vector3(a.x + b.x, a.y + b.y, a.z + b.z);
 		public static Vector3 operator - (Vector3 a, Vector3 b) => a + -b;
 		public static Vector3 operator - (Vector3 a) => a * -1;
 		public static Vector3 operator * (Vector3 a, float f) => new Vector3(a.x * f, a.y * f, a.z * f);
 		public static Vector3 operator / (Vector3 a, float f) => a * (1 / f);
-	}
-
-	public static class Mathf {
-		public static float Abs (float f) => Math.Abs(f);
 	}
 
 	public static class Random {
