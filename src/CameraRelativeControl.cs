@@ -381,8 +381,8 @@
     				guiTouched=true;
     				// Advances the saved stage by one before reloading the game scene, which reads
     				// it in stageBurn.
-    				int tmpInt = PlayerPrefs.GetInt("selectStage",1)+1;
-    				PlayerPrefs.SetInt("selectStage",tmpInt);
+    				int selectStage = PlayerPrefs.GetInt("selectStage",1)+1;
+    				PlayerPrefs.SetInt("selectStage",selectStage);
     				PlayerPrefs.Save();
     				
     				audio.PlayOneShot(se_select);
@@ -419,17 +419,17 @@
 		
 		
 		public virtual void nextStageSetting () {
-			int tmpInt=PlayerPrefs.GetInt("selectStage",1);
-			int tmpChk = PlayerPrefs.GetInt("clearStage",0);
+			int selectStage=PlayerPrefs.GetInt("selectStage",1);
+			int clearStage = PlayerPrefs.GetInt("clearStage",0);
 			// Stage 40 shows no next button, so it is treated as the last stage.
-			if(tmpInt == 40){
+			if(selectStage == 40){
 				btVisible(true,true,false,false);
 			}else{
 				btVisible(true,true,true,false);
 			}
 			// clearStage only ever grows, so replaying an earlier stage keeps the best progress.
-			if(tmpInt > tmpChk)PlayerPrefs.SetInt("clearStage",tmpInt);
-			StartCoroutine(popupAid(tmpInt));
+			if(selectStage > clearStage)PlayerPrefs.SetInt("clearStage",selectStage);
+			StartCoroutine(popupAid(selectStage));
 		}
 		
 		public virtual IEnumerator popupAid (int m_stg) {
@@ -443,11 +443,11 @@
 		
 		
 		public virtual void stageBurn () {
-			int tmpInt=PlayerPrefs.GetInt("selectStage",1);
+			int selectStage=PlayerPrefs.GetInt("selectStage",1);
 			// The loop loads only the prefab whose number equals the saved stage, e.g. stage 5
 			// loads "Stage/Stage5"; a stage of 0 or less loads nothing.
-			for(int i=0;i<tmpInt;i++){
-				if(tmpInt == i+1) myInstantiate("Stage/Stage" + tmpInt);
+			for(int i=0;i<selectStage;i++){
+				if(selectStage == i+1) myInstantiate("Stage/Stage" + selectStage);
 			}
 		}
 		
